@@ -1,0 +1,7 @@
+namespace CommandLib
+{
+    public interface ICommandFactory
+    {
+        ICommand CreateCommand(string typeNamePattern, params object[] args);
+    }
+}

@@ -1,0 +1,10 @@
+namespace CommandLib
+{
+    public interface ICommandProcessManager
+    {
+        void Suspend();
+
+        void Resume();
+    
+    }
+}

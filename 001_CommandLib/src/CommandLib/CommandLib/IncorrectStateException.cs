@@ -1,0 +1,18 @@
+using System;
+
+namespace CommandLib
+{
+    public class IncorrectStateException : Exception
+    {
+        public int ErrorNumber { get; }
+
+        public string[] Properties { get; }
+
+        public IncorrectStateException(int errorNumber, params string[] ss)
+        {
+            ErrorNumber = errorNumber;
+            Properties = ss;
+        }
+    }
+
+}

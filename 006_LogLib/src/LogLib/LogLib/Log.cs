@@ -1,0 +1,103 @@
+using System;
+using System.IO;
+using System.Reflection;
+using CommandLib;
+using LogInterfaceLib;
+using NLog;
+using NLog.Web;
+using ProcessorLib;
+
+namespace LogLib
+{
+  public class Log : ILog
+  {
+    public static Log Instance { get; } = _helper ?? (_helper = new Log());
+
+    private static Log _helper;
+    private readonly NLog.ILogger _nlogger;
+    private readonly Processor _processor;
+
+    private Log()
+    {
+      #region NLOG
+
+      var manifestModule = Assembly.GetEntryAssembly().ManifestModule.ToString().Split('.')[0] + ".nlog.config";
+      if (!File.Exists(manifestModule)) { throw new Exception($"ERROR in Log ctor: NLog configutation file {manifestModule} does not exist"); }
+
+      _nlogger = NLogBuilder.ConfigureNLog(manifestModule).GetCurrentClassLogger();
+
+      #endregion // NLOG
+
+      _processor = new Processor($"processor:{nameof(Log)}", null, null);
+    }
+
+    public void Fatal(string message, Exception e = null)
+    {
+      if (_nlogger.IsFatalEnabled && !string.IsNullOrEmpty(message))
+      {
+        _processor.Enqueue(new LogCommand("Fatal", $"{message} {e}", _nlogger));
+      }
+    }
+    public void Error(string message, Exception e = null)
+    {
+      if (_nlogger.IsErrorEnabled && !string.IsNullOrEmpty(message))
+      {
+        _processor.Enqueue(new LogCommand("Error", $"{message} {e}", _nlogger));
+      }
+    }
+    public void Warning(string message)
+    {
+      if (_nlogger.IsWarnEnabled && !string.IsNullOrEmpty(message))
+      {
+        _processor.Enqueue(new LogCommand("Warn", message, _nlogger));
+      }
+    }
+    public void Info(string message)
+    {
+      if (_nlogger.IsInfoEnabled && !string.IsNullOrEmpty(message))
+      {
+        _processor.Enqueue(new LogCommand("Info", message, _nlogger));
+      }
+    }
+    public void Trace(string message)
+    {
+      if (_nlogger.IsTraceEnabled && !string.IsNullOrEmpty(message))
+      {
+        _processor.Enqueue(new LogCommand("Trace", message, _nlogger));
+      }
+    }
+    public void Debug(string message)
+    {
+      if (_nlogger.IsDebugEnabled && !string.IsNullOrEmpty(message))
+      {
+        _processor.Enqueue(new LogCommand("Debug", message, _nlogger));
+      }
+    }
+  }
+  public class LogCommand : Command
+  {
+    private readonly string _level;
+    private readonly NLog.ILogger _nlogger;
+    private readonly string _message;
+
+    public LogCommand(string level, string message, NLog.ILogger nlogger) : base(false)
+    {
+      _level   = level;
+      _nlogger = nlogger;
+      _message = message;
+    }
+
+    public override void Do()
+    {
+      switch (_level)
+      {
+        case "Fatal": _nlogger.Fatal(_message); break;
+        case "Error": _nlogger.Error(_message); break;
+        case "Warn":  _nlogger.Warn (_message); break;
+        case "Info":  _nlogger.Info (_message); break;
+        case "Trace": _nlogger.Trace(_message); break;
+        case "Debug": _nlogger.Debug(_message); break;
+      }
+    }
+  }
+}

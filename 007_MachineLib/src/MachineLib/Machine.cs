@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Generic;
+using CommandLib;
+using CommandsAssemblyLoaderLib;
+using ConfigurationLib;
+using LogInterfaceLib;
+using LogLib;
+using ProcessorLib;
+
+namespace MachineLib
+{
+
+    public class Machine : IDisposable
+    {
+        private readonly List<string> _lstDllNames;
+
+        //________________________________________________________________________________
+
+        public string Id { get; }
+        public string Description { get; }
+       
+        //________________________________________________________________________________
+
+        public Processor MainProcessor { get; }
+
+        //________________________________________________________________________________
+
+        public Machine(int machineNum, params string[] dllTagNames)
+        {
+            _lstDllNames = new List<string>();
+
+            //-----
+
+            Configuration configuration = new Configuration();
+            
+            Id = configuration.Get<string>($"Machines:{machineNum}:id");
+            Description = configuration.Get<string>($"Machines:{machineNum}:description");
+
+            string dir = Configuration.GetFullPathByRelativePath(configuration.Get<string>($"Machines:{machineNum}:CommandsLibs:dir"));
+
+            //-----
+
+            var firstCommandsAssemblyLoader = (CommandsAssemblyLoader)null;
+
+            for (int i = 0; i < dllTagNames.Length; ++i)
+            {
+                //-----
+                var tmp = configuration.Get<string>($"Machines:{machineNum}:CommandsLibs:{dllTagNames[i]}");
+
+                var dllFullName = System.IO.Path.Combine(dir, tmp + ".dll");
+
+                //-----
+
+                var commandsAssemblyLoader =
+                    (CommandsAssemblyLoader)(State.Instance["machine:" + Id + "->" + "CommandCreator[" + tmp + "]"] = new CommandsAssemblyLoader());
+
+                commandsAssemblyLoader.Load(dllFullName);
+
+                if (i == 0)
+                    firstCommandsAssemblyLoader = commandsAssemblyLoader;
+
+                _lstDllNames.Add(tmp);
+            }
+
+            //-----
+
+            var key = "machine:" + Id + "->" + "MainProcessor";
+
+            MainProcessor = (Processor)(State.Instance[key] =
+                new Processor(key, LogLib.Log.Instance, CommandExecutionExceptionHandler));
+
+            MainProcessor?.Enqueue(firstCommandsAssemblyLoader?.CreateCommand("InitCommand", Id));
+        }
+
+        //________________________________________________________________________________
+
+        public void Dispose()
+        {
+            State.Instance["machine:" + Id + "->MainProcessor"] = null;
+
+            foreach (var s in _lstDllNames)
+                State.Instance["machine:" + Id + "->CommandCreator[" + s + "]"] = null;
+
+            MainProcessor?.Dispose();
+        }
+
+        //________________________________________________________________________________
+
+        protected virtual void CommandExecutionExceptionHandler(ICommand command, Exception e)
+        {
+            if (e is IncorrectStateException exception)
+            {
+                var i = exception.ErrorNumber;
+
+                foreach (var propertyKey in exception.Properties)
+                {
+                    var o = State.Instance.Get<object>(propertyKey);
+                }
+            }
+            else
+                throw e;
+        }
+    }
+
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace StreamingDataProviderLib
+{
+    public interface IClientProxy
+    {
+        void Notify(Object data);
+        bool IsValid { get; }
+        bool IsEqual(IClientProxy clientProxy);
+    }
+}
