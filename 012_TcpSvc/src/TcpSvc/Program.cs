@@ -21,7 +21,7 @@ namespace TcpSvc
             tcpHelper.Stop();
         }
 
-        private static ProcessingResult ProcessRequest(
+        internal static ProcessingResult ProcessRequest(
             DateTime timestamp,
             List<Byte> receivedBytes,
             TcpClientWrapper clientWrapper, StateProperties stateProprties)

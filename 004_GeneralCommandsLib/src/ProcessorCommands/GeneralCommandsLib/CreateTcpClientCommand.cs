@@ -67,7 +67,7 @@ namespace GeneralCommandsLib
             {
                 _isConnected = true;
                 Log.Instance.Info($"[{Name}] TCP Client \"{Id}\" is connected to Server {clientWrapper.RemoteEndPoint}: {receivedBytes.ToStr()}");
-                return new ProcessingResult() {StringToSendBack = new { Command = "RegisterClient", Args = new { ClientId = _clientId } }.JSerialize()};
+                return new ProcessingResult() {StringToSendBack = new { Action = "RegisterClient", Args = new { clientId = _clientId } }.JSerialize()};
             }
 
             var result = receivedBytes?.ToObject<ResponseOnCommandRemoteCall>();

@@ -27,7 +27,7 @@ namespace GeneralCommandsLib
         {
             // Sending byte array message thru TCP-connection to the server when this software is stopping
             var tcpClient = Get<TcpClientWrapper>(_clientId + ":" + nameof(TcpClientWrapper) + ":Client1");
-            tcpClient?.SendAsync(new ProcessingResult(){StringToSendBack = new { Command = "UnregisterClient", Args = new { ClientId = _clientId } }.JSerialize() }.BytesToSendBack);
+            tcpClient?.SendAsync(new ProcessingResult(){StringToSendBack = new { Action = "UnregisterClient", Args = new { clientId = _clientId } }.JSerialize() }.BytesToSendBack);
         }
     }
 }
