@@ -70,7 +70,7 @@ namespace GeneralCommandsLib
             catch
             {
                 // Attempt to start again until it's connected.
-                Get<Processor>("machine:" + _clientId + "->MainProcessor").Enqueue(new CreateSignalRClientCommand(_clientId));
+                Get<Processor>("machine:" + _clientId + "->MainProcessor")?.Enqueue(new CreateSignalRClientCommand(_clientId));
             }
         }
     }

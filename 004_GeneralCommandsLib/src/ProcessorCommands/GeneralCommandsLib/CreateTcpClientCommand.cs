@@ -48,7 +48,7 @@ namespace GeneralCommandsLib
             }
             else
             {
-                Get<Processor>("machine:" + _clientId + "->MainProcessor").Enqueue(new CreateTcpClientCommand(_clientId));
+                Get<Processor>("machine:" + _clientId + "->MainProcessor")?.Enqueue(new CreateTcpClientCommand(_clientId));
             }
         }
 
