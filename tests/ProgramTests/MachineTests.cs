@@ -6,8 +6,11 @@ using CommandLib;
 using CommandsAssemblyLoaderLib;
 using ConfigurationLib;
 using MachineLib;
+using System.Threading;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.Hosting;
+using SignalRBaseHubClientLib;
 using SignalRHub;
 using TcpHelperLib;
 using TcpSvc;
@@ -50,6 +53,24 @@ namespace ProgramTests
                 Assert.True(Logged("SignalR Streaming: Received object of type ModelLib.Dto: DtoEventProvider "));
                 Assert.True(Logged("[DtoHub] ProcessDto: DtoEventProvider "));
             }
+        }
+
+        [Fact]
+        public void Machine_Dispose_UnregistersFromTcpSvcAndUnsubscribesFromHub()
+        {
+            using (new Machine(0, "generalCommands", "streamHandlersCommands"))
+            {
+                Assert.True(Logged("Tcp Streaming: Received object"));
+                Assert.True(Logged("SignalR Streaming: Received object"));
+            }
+
+            Assert.True(Logged("[DtoHub] Unsubscribe: "));
+            Assert.True(WaitFor(() => State.Instance.Get<HubClient>("Machine1:HubClient").Connection.State == HubConnectionState.Disconnected));
+            Thread.Sleep(500);
+            Func<int> streamed = () => Lines().Count(l => l.Contains("Received response on command \"Streaming\"") || l.Contains("[SignalR streaming callback]"));
+            var before = streamed();
+            Thread.Sleep(4500);
+            Assert.Equal(before, streamed());
         }
 
         [Fact]

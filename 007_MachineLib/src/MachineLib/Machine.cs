@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using CommandLib;
 using CommandsAssemblyLoaderLib;
 using ConfigurationLib;
@@ -76,6 +77,11 @@ namespace MachineLib
 
         public void Dispose()
         {
+            // tell the servers that this client is gone, through the general commands library
+            var generalCommands = State.Instance.Get<ICommandFactory>("machine:" + Id + "->CommandCreator[" + _lstDllNames.FirstOrDefault() + "]");
+            generalCommands?.CreateCommand("DeleteTcpClientCommand", Id)?.Do();
+            generalCommands?.CreateCommand("DeleteSignalRClientCommand", Id)?.Do();
+
             State.Instance["machine:" + Id + "->MainProcessor"] = null;
 
             foreach (var s in _lstDllNames)

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using CommandLib;
 using LogInterfaceLib;
 using NLog;
@@ -19,6 +20,9 @@ namespace LogLib
 
     private Log()
     {
+      // on exit, let the processor write what is queued before NLog shuts down
+      AppDomain.CurrentDomain.ProcessExit += (sender, e) => SpinWait.SpinUntil(() => LogCommand.Pending == 0, 2000);
+
       #region NLOG
 
       var manifestModule = Assembly.GetEntryAssembly().ManifestModule.ToString().Split('.')[0] + ".nlog.config";
@@ -80,11 +84,14 @@ namespace LogLib
     private readonly NLog.ILogger _nlogger;
     private readonly string _message;
 
+    internal static int Pending;
+
     public LogCommand(string level, string message, NLog.ILogger nlogger) : base(false)
     {
       _level   = level;
       _nlogger = nlogger;
       _message = message;
+      Interlocked.Increment(ref Pending);
     }
 
     public override void Do()
@@ -98,6 +105,7 @@ namespace LogLib
         case "Trace": _nlogger.Trace(_message); break;
         case "Debug": _nlogger.Debug(_message); break;
       }
+      Interlocked.Decrement(ref Pending);
     }
   }
 }
