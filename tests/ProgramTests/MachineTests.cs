@@ -87,6 +87,11 @@ namespace ProgramTests
             var onTcp = streamHandlers.CreateCommand("OnTcpResponseCommand", new ResponseOnCommandRemoteCall { CommandId = "Streaming" });
             Assert.Equal("OnTcpResponseCommand", onTcp.Name);
             Assert.IsAssignableFrom<Command>(onTcp);
+
+            streamHandlers.CreateCommand("OnTcpResponseCommand", new ResponseOnCommandRemoteCall { CommandId = "Streaming", Data = 5 }).Do();
+            streamHandlers.CreateCommand("OnSignalRResponseCommand", "Streaming", null).Do();
+            Assert.True(Logged("Tcp Streaming: ERROR - Received object of wrong type"));
+            Assert.True(Logged("SignalR Streaming: ERROR - Received object of wrong type"));
         }
     }
 }

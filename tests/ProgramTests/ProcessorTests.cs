@@ -33,6 +33,23 @@ namespace ProgramTests
             }
         }
 
+        private class OverlapCommand : Command
+        {
+            public static int Running;
+            public static int MaxRunning;
+            public static int Done;
+
+            public override void Do()
+            {
+                var running = Interlocked.Increment(ref Running);
+                if (running > MaxRunning)
+                    MaxRunning = running;
+                Thread.Sleep(50);
+                Interlocked.Decrement(ref Running);
+                Interlocked.Increment(ref Done);
+            }
+        }
+
         private class ThrowCommand : Command
         {
             public override void Do() => throw new InvalidOperationException("thrown");
@@ -59,6 +76,18 @@ namespace ProgramTests
             Assert.Equal(new[] { "high", "low" }, done.Skip(2));
             Assert.True(processor.GetMaxProcessingLag(typeof(RecordCommand)) >= TimeSpan.FromMilliseconds(300));
             Assert.Equal(TimeSpan.Zero, processor.GetMaxProcessingLag(typeof(ThrowCommand)));
+        }
+
+        [Fact]
+        public void Processor_RunsEnqueuedCommandsOneAfterAnother()
+        {
+            ThreadPool.SetMinThreads(16, 16); // room for runners that a broken lock would let in together
+            var processor = new Processor("processor:test");
+            for (int i = 0; i < 10; ++i)
+                processor.Enqueue(new OverlapCommand());
+
+            Assert.True(WaitFor(() => OverlapCommand.Done == 10));
+            Assert.Equal(1, OverlapCommand.MaxRunning);
         }
 
         [Fact]

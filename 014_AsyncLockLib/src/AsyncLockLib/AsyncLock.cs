@@ -19,7 +19,7 @@ namespace AsyncLockLib
 
         private class Releaser : IDisposable
         {
-            private SemaphoreSlim _semaphore;
+            private readonly SemaphoreSlim _semaphore;
 
             internal Releaser(SemaphoreSlim semaphore)
             {
@@ -28,7 +28,7 @@ namespace AsyncLockLib
 
             public void Dispose()
             {
-                Interlocked.Exchange(ref _semaphore, null)?.Release();
+                _semaphore.Release();
             }
         }
     }
