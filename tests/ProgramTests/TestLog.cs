@@ -18,7 +18,7 @@ namespace ProgramTests
     {
         public static string[] Lines()
         {
-            Log.Instance.Trace(null); // Log configures NLog on first use
+            _ = Log.Instance; // Log configures NLog when it is created
             var logs = LogManager.Configuration.FindTargetByName<MemoryTarget>("memory").Logs;
             lock (logs)
                 return logs.ToArray();

@@ -14,7 +14,7 @@ namespace DtoProviderLib
 
         public static DtoEventProvider Instance { get; } = new DtoEventProvider();
 
-        private readonly Timer _timer;
+        private readonly Timer _timer; // held, so that the timer is not collected
         private int _count;
 
         private DtoEventProvider()
