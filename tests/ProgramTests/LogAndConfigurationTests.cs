@@ -48,6 +48,7 @@ namespace ProgramTests
             var currentDirectory = Directory.GetCurrentDirectory();
 
             Assert.Equal(Path.Combine(currentDirectory, "libs"), Path.GetFullPath(Configuration.GetFullPathByRelativePath("./libs")));
+            Assert.Equal(Path.Combine(Directory.GetParent(currentDirectory).FullName, "libs"), Path.GetFullPath(Configuration.GetFullPathByRelativePath("../libs")));
             Assert.Equal("/opt/libs", Configuration.GetFullPathByRelativePath("/opt/libs"));
             Assert.Equal(currentDirectory, Configuration.GetFullPathByRelativePath(null));
         }

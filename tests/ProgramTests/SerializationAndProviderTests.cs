@@ -45,6 +45,7 @@ namespace ProgramTests
             Assert.Null(bytes.JGetProperty<string>("Missing", "clientId"));
             Assert.Equal(new[] { 3 }, new Sample { Values = new[] { 3 } }.JSerialize().ToBytes().ToList().ToObject<Sample>().Values);
             Assert.Null(((string)null).ToBytes());
+            Assert.Equal("Grüße 你好", new { Name = "Grüße 你好" }.JSerialize().ToBytes().ToList().JGetProperty<string>("Name"));
         }
 
         [Fact]

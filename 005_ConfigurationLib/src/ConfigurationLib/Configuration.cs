@@ -66,15 +66,7 @@ namespace ConfigurationLib
                 return path;
             }
 
-            int pos = 0;
-            for(pos = 0; pos <  path.Length; pos++)
-            {
-                if(path[pos] != '.')
-                {
-                    break;
-                }
-            }
-            return currentDirectory + "/" +  path.Substring(pos);
+            return Path.GetFullPath(path, currentDirectory);
         }
 
         public string ApplicationName

@@ -15,7 +15,7 @@ namespace SerializationLib
             {
                 return null;
             }
-            return System.Text.Encoding.ASCII.GetBytes(s);
+            return System.Text.Encoding.UTF8.GetBytes(s);
         }
 
         public static String ToStr(this byte[] bts)
@@ -24,7 +24,7 @@ namespace SerializationLib
             {
                 return null;
             }
-            return System.Text.Encoding.ASCII.GetString(bts);
+            return System.Text.Encoding.UTF8.GetString(bts);
         }
         public static String ToStr(this List<byte> lstBts)
         {
