@@ -46,21 +46,21 @@ namespace MachineLib
             for (int i = 0; i < dllTagNames.Length; ++i)
             {
                 //-----
-                var tmp = configuration.Get<string>($"Machines:{machineNum}:CommandsLibs:{dllTagNames[i]}");
+                var dllName = configuration.Get<string>($"Machines:{machineNum}:CommandsLibs:{dllTagNames[i]}");
 
-                var dllFullName = System.IO.Path.Combine(dir, tmp + ".dll");
+                var dllFullName = System.IO.Path.Combine(dir, dllName + ".dll");
 
                 //-----
 
                 var commandsAssemblyLoader =
-                    (CommandsAssemblyLoader)(State.Instance["machine:" + Id + "->" + "CommandCreator[" + tmp + "]"] = new CommandsAssemblyLoader());
+                    (CommandsAssemblyLoader)(State.Instance["machine:" + Id + "->" + "CommandCreator[" + dllName + "]"] = new CommandsAssemblyLoader());
 
                 commandsAssemblyLoader.Load(dllFullName);
 
                 if (i == 0)
                     firstCommandsAssemblyLoader = commandsAssemblyLoader;
 
-                _lstDllNames.Add(tmp);
+                _lstDllNames.Add(dllName);
             }
 
             //-----

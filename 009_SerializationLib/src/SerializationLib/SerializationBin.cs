@@ -35,9 +35,9 @@ namespace SerializationLib
             buffer.Write(bytes, 0, bytes.Length);
             buffer.Position = 0;
             //反序列化对象
-            System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter2 =
+            System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter =
                 new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-            Object t = formatter2.Deserialize(buffer);//从字节转化为对象
+            Object t = formatter.Deserialize(buffer);//从字节转化为对象
             buffer.Close();
             return t;
         }

@@ -24,7 +24,7 @@ namespace TcpSvc
         internal static ProcessingResult ProcessRequest(
             DateTime timestamp,
             List<Byte> receivedBytes,
-            TcpClientWrapper clientWrapper, StateProperties stateProprties)
+            TcpClientWrapper clientWrapper, StateProperties stateProperties)
         {
             var jCommandId = receivedBytes.JGetProperty<string>("CommandId");
             var action = receivedBytes.JGetProperty<string>("Action");
@@ -32,18 +32,18 @@ namespace TcpSvc
             if (!_dctFunction.TryGetValue(action, out var func))
                 return null;
 
-            object respuestaData = null;
+            object responseData = null;
 
             try
             {
-                respuestaData = func(receivedBytes, clientWrapper);
+                responseData = func(receivedBytes, clientWrapper);
             }
             catch (Exception e)
             {
                 Log.Instance.Error($"Error in function \"{action}\". ", e);
             }
 
-            if (respuestaData == null)
+            if (responseData == null)
                 return null;
 
             var processingResult = new ProcessingResult
@@ -51,7 +51,7 @@ namespace TcpSvc
                 StringToSendBack = new ResponseOnCommandRemoteCall
                 {
                     CommandId = jCommandId,
-                    Data = respuestaData
+                    Data = responseData
                 }.JSerialize()
             };
 

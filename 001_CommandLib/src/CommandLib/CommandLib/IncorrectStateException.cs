@@ -8,10 +8,10 @@ namespace CommandLib
 
         public string[] Properties { get; }
 
-        public IncorrectStateException(int errorNumber, params string[] ss)
+        public IncorrectStateException(int errorNumber, params string[] properties)
         {
             ErrorNumber = errorNumber;
-            Properties = ss;
+            Properties = properties;
         }
     }
 

@@ -6,8 +6,8 @@ namespace CommandLib
 {
     public class State
     {
-        static State _helper;
-        public static State Instance => _helper ?? (_helper = new State());
+        static State _instance;
+        public static State Instance => _instance ?? (_instance = new State());
 
         readonly ConcurrentDictionary<string, object> _cdctProperties = new ConcurrentDictionary<string, object>();
 

@@ -12,9 +12,9 @@ namespace LogLib
 {
   public class Log : ILog
   {
-    public static Log Instance { get; } = _helper ?? (_helper = new Log());
+    public static Log Instance { get; } = _instance ?? (_instance = new Log());
 
-    private static Log _helper;
+    private static Log _instance;
     private readonly NLog.ILogger _nlogger;
     private readonly Processor _processor;
 
@@ -25,10 +25,10 @@ namespace LogLib
 
       #region NLOG
 
-      var manifestModule = Assembly.GetEntryAssembly().ManifestModule.ToString().Split('.')[0] + ".nlog.config";
-      if (!File.Exists(manifestModule)) { throw new Exception($"ERROR in Log ctor: NLog configutation file {manifestModule} does not exist"); }
+      var nlogConfigFileName = Assembly.GetEntryAssembly().ManifestModule.ToString().Split('.')[0] + ".nlog.config";
+      if (!File.Exists(nlogConfigFileName)) { throw new Exception($"ERROR in Log ctor: NLog configutation file {nlogConfigFileName} does not exist"); }
 
-      _nlogger = NLogBuilder.ConfigureNLog(manifestModule).GetCurrentClassLogger();
+      _nlogger = NLogBuilder.ConfigureNLog(nlogConfigFileName).GetCurrentClassLogger();
 
       #endregion // NLOG
 
