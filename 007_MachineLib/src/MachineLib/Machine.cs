@@ -41,7 +41,7 @@ namespace MachineLib
 
             //-----
 
-            var firstCommandsAssemblyLoader = (CommandsAssemblyLoader)null;
+            CommandsAssemblyLoader firstCommandsAssemblyLoader = null;
 
             for (int i = 0; i < dllTagNames.Length; ++i)
             {

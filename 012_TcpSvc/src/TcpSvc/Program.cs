@@ -46,7 +46,7 @@ namespace TcpSvc
             if (responseData == null)
                 return null;
 
-            var processingResult = new ProcessingResult
+            return new ProcessingResult
             {
                 StringToSendBack = new ResponseOnCommandRemoteCall
                 {
@@ -54,8 +54,6 @@ namespace TcpSvc
                     Data = responseData
                 }.JSerialize()
             };
-
-            return processingResult;
         }
 
         private static readonly Dictionary<string, Func<List<byte>, TcpClientWrapper, object>> _dctFunction =

@@ -34,8 +34,7 @@ namespace CommandLib
 
             NewExpression newExpression = Expression.New(ctor, ctorParamExpressions);
             var lambda = Expression.Lambda(typeof(CommandCreatorDlgt), newExpression, objectOfParams);
-            var objectCreator = (CommandCreatorDlgt)lambda.Compile();
-            return objectCreator;
+            return (CommandCreatorDlgt)lambda.Compile();
         }
     }
 }

@@ -30,8 +30,7 @@ namespace CommandLib
             if (key == null || !_dctCommandCreator.TryGetValue(key, out var commandCreator))
                 return null;
 
-            ICommand command = commandCreator(args);
-            return command;
+            return commandCreator(args);
         }
 
         public delegate ICommand SfmEventCreatorDlgt(params object[] args);
