@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 namespace GeneralCommandsLib
 {
     /// <summary>
-    /// Command to create client on SignalHub server of this application
+    /// Command to create client on SignalR hub server of this application
     /// </summary>
     public class CreateSignalRClientCommand : Command
     {
@@ -33,7 +33,7 @@ namespace GeneralCommandsLib
         }
 
         /// <summary>
-        /// Method to start connection from this client to the SignalHub-server
+        /// Method to start connection from this client to the SignalR hub server
         /// </summary>
         private async void ConnectAsync()
         {
